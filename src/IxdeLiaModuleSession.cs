@@ -1,0 +1,7 @@
+namespace Celeste.Mod.IxdeLia;
+
+/// <summary>
+/// Empty session type, required so Everest can create module session data.
+/// </summary>
+public class IxdeLiaModuleSession : EverestModuleSession {
+}
