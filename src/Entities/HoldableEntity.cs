@@ -185,7 +185,7 @@ public class HoldableEntity : Actor {
             if (entity is Spikes entitySpike) {
                 // Spikes and Springs take extra constructor arguments, so they are built directly;
                 // other types are expected to have an (EntityData, Vector2) constructor.
-                entityNew = new Spikes(entitySpike.Position, entitySpike.size, entitySpike.Direction, allHitsData[entity].Attr("type", "default"));
+                entityNew = new Spikes(savedData.Position, entitySpike.size, entitySpike.Direction, allHitsData[entity].Attr("type", "default"));
             } else if (entity is Spring entitySpring) {
                 entityNew = new Spring(savedData, Vector2.Zero, entitySpring.Orientation);
             } else {
