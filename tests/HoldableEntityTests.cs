@@ -17,19 +17,21 @@ public class HoldableEntityTests : LevelTest {
     public void PlainContainerCapturesCarriesAndSummonsAtItsNewPlace() {
         var spring = Load<Spring>("spring", 200, 100);
         var spikes = Load<Spikes>("spikesUp", 196, 100);
-        var box = CarriedTo(Load<HoldableEntity>("IxdeLia/HoldableEntity", 200, 92), 100);
+        Player.Position = new(200, 100);
+        var box = CarriedTo(Load<HoldableEntity>("IxdeLia/HoldableEntity", 200, 93), 100);
         Assert.False(spring.Collidable || spring.Active || spikes.Collidable);
+        Assert.True(Player.Collidable && Level.Entities.OfType<SolidTiles>().Single().Collidable);
         Assert.NotEqual(0, box.Tag & Tags.Persistent);
         Assert.Equal(new Vector2(100, 88), box.Position);
-        Assert.Equal(new Vector2(100, 86), spring.Position);
+        Assert.Equal(new Vector2(100, 85), spring.Position);
 
         box.Hold.Release(Vector2.Zero);
         Step();
         Assert.Equal(0, box.Tag & Tags.Persistent);
         Assert.Null(spring.Scene);
         Assert.Null(spikes.Scene);
-        Assert.Equal(new Vector2(100, 96), Assert.Single(SpringsBut(spring)).Position);
-        Assert.Equal(new Vector2(96, 96), Assert.Single(Level.Entities.OfType<Spikes>()).Position);
+        Assert.Equal(new Vector2(100, 95), Assert.Single(SpringsBut(spring)).Position);
+        Assert.Equal(new Vector2(96, 95), Assert.Single(Level.Entities.OfType<Spikes>()).Position);
         Step(2);
         Assert.True(box.Position.Y < 88);
     }
@@ -46,7 +48,8 @@ public class HoldableEntityTests : LevelTest {
         float furthest = 0;
         for (int i = 0; i < 12; i++, Step()) furthest = Math.Max(furthest, box.Position.X);
         Assert.Equal(126, furthest);
-        Assert.True(box.Position.X < 125);
+        // Four frames back from the wall at 40% of its speed of about 176 px/s.
+        Assert.Equal(122, box.Position.X);
         Assert.True(touch.Activated);
         Step(60);
         Assert.Equal(92, box.Position.Y);
