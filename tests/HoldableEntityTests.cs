@@ -33,6 +33,7 @@ public class HoldableEntityTests : LevelTest {
         Assert.Equal(new Vector2(100, 95), Assert.Single(SpringsBut(spring)).Position);
         Assert.Equal(new Vector2(96, 95), Assert.Single(Level.Entities.OfType<Spikes>()).Position);
         Step(2);
+        // The summoned floor spring under it pushes it up.
         Assert.True(box.Position.Y < 88);
     }
 
