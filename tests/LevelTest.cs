@@ -20,6 +20,9 @@ public abstract class LevelTest : IDisposable {
 
     public void Dispose() => Everest.Unregister(Module);
 
+    /// <summary>
+    /// Loads a map entity, 8 wide, at (x, y) with the given attributes.
+    /// </summary>
     protected T Load<T>(string name, float x, float y, params (string Key, object Value)[] values) where T : Entity {
         EntityData data = new() { Name = name, Position = new(x, y), Width = 8 };
         foreach ((string key, object value) in values) data.Values[key] = value;
