@@ -1,5 +1,5 @@
-// Plain stand-in for the game's mod loader (namespace Celeste.Mod) and its generated hooks (namespace
-// On.Celeste), written from what the add-on calls. Logging does nothing.
+// Plain stand-in for the game's mod loader (namespace Celeste.Mod), written from what the add-on calls.
+// Logging does nothing; the generated hooks stand in Hooks.cs.
 using System.Reflection;
 
 namespace Celeste.Mod;
