@@ -60,7 +60,7 @@ public class IxdeLiaModule : EverestModule {
     static void OnPlayerUpdate(On.Celeste.Player.orig_Update orig, Player self) {
         orig(self);
         // The trail, jump check and the wasOnWall/wasInAir history only advance while a launch is
-        // pending, so the history can be stale from an earlier launch.
+        // pending; without one wasInAir is cleared, so stale history never passes the check.
         if (CurrentLaunchRefill != CurrentLaunchRefillTypes.none) {
             trailTimer -= Engine.DeltaTime;
             if (trailTimer <= 0) {
@@ -82,7 +82,11 @@ public class IxdeLiaModule : EverestModule {
                 Vector2 towards = Calc.Round(Input.LastAim);
 
                 if (CurrentLaunchRefill == CurrentLaunchRefillTypes.onlyx) {
+                    // A horizontal-only launch with vertical or no aim goes the way the player
+                    // faces.
                     towards.Y = 0f;
+                    if (towards.X == 0f)
+                        towards.X = (float) self.Facing;
                 } else if (CurrentLaunchRefill == CurrentLaunchRefillTypes.onlyy) {
                     // A vertical-only launch with horizontal or no aim defaults to straight up (Y
                     // = -1).
@@ -101,6 +105,8 @@ public class IxdeLiaModule : EverestModule {
 
             wasOnWall = onWall;
             wasInAir = inAir;
+        } else {
+            wasInAir = false;
         }
     }
 }

@@ -89,6 +89,8 @@ public class Solid : Entity {
 
 public class SolidTiles(Vector2 position, float width, float height) : Solid(position, width, height);
 
+public enum Facings { Right = 1, Left = -1 }
+
 /// <summary>
 /// The player. Its own update touches the PlayerColliders it overlaps and carries what it holds; hooks in
 /// On.Celeste.Player wrap Update and Added.
@@ -97,6 +99,7 @@ public class Player : Actor {
     public const int StIntroRespawn = 14;
     public Vector2 Speed;
     public StateMachine StateMachine = new();
+    public Facings Facing = Facings.Right;
     public Holdable Holding;
 
     public Player(Vector2 position) : base(position) => Collider = new Hitbox(8, 11, -4, -11);

@@ -96,6 +96,7 @@ public class HoldableEntityTests : LevelTest {
     [Fact]
     public void EaterSummonsOnlyWhatItAteAfterARelease() {
         var captured = Load<LaunchRefill>("IxdeLia/LaunchRefill", 200, 92);
+        var second = Load<LaunchRefill>("IxdeLia/LaunchRefill", 202, 92);
         var live = Load<LaunchRefill>("IxdeLia/LaunchRefill", 100, 80);
         var box = CarriedTo(Load<HoldableEntity>("IxdeLia/HoldableEntity", 200, 92, ("eater", true)), 100);
         Assert.Equal(Color.White * 0.25f, captured.Get<Sprite>().Color);
@@ -104,12 +105,13 @@ public class HoldableEntityTests : LevelTest {
         Step();
         Assert.Null(live.Scene);
         Assert.Equal(Color.White, captured.Get<Sprite>().Color);
-        Assert.Equal([captured], Level.Entities.OfType<LaunchRefill>());
+        Assert.Equal(Color.White * 0.25f, second.Get<Sprite>().Color);
+        Assert.Equal([captured, second], Level.Entities.OfType<LaunchRefill>());
 
         box.Hold.Pickup(Player);
         box.Hold.Release(Vector2.Zero);
         Step();
-        Assert.Equal(2, Level.Entities.OfType<LaunchRefill>().Count());
+        Assert.Equal(3, Level.Entities.OfType<LaunchRefill>().Count());
         Assert.Equal(Color.White * 0.25f, captured.Get<Sprite>().Color);
     }
 

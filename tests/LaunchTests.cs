@@ -40,9 +40,11 @@ public class LaunchTests : LevelTest {
     [Fact]
     public void AirJumpLaunchesTowardRoundedAimOnTheGrantedAxisAndConsumesThePress() {
         Player.Position = new(100, 50);
+        Player.Facing = Facings.Left;
         foreach ((CurrentLaunchRefillTypes axis, Vector2 aim, Vector2 towards) in new[] {
             (CurrentLaunchRefillTypes.both, new Vector2(0.7f, -0.7f), new Vector2(1, -1)),
             (CurrentLaunchRefillTypes.onlyx, new Vector2(-0.7f, -0.7f), new Vector2(-1, 0)),
+            (CurrentLaunchRefillTypes.onlyx, new Vector2(0.1f, -0.9f), new Vector2(-1, 0)),
             (CurrentLaunchRefillTypes.onlyy, new Vector2(0.3f, 0.9f), new Vector2(0, 1)),
             (CurrentLaunchRefillTypes.onlyy, new Vector2(0.9f, 0.3f), new Vector2(0, -1)),
         }) {

@@ -261,7 +261,7 @@ public class HoldableEntity : Actor {
                     if (CollideCheck(entity)) {
                         foreach (Entity entity2 in allHits) {
                             if (entity2.GetType() == entity.GetType()) {
-                                if (!allHitsEaten.Contains(entity2)) {
+                                if (canSummon && !allHitsEaten.Contains(entity2)) {
                                     entity.RemoveSelf();
                                     Sprite entity2Sprite = entity2.Get<Sprite>();
                                     if (entity2Sprite != null)
