@@ -161,7 +161,7 @@ public class HoldableEntity : Actor {
     /// <summary>
     /// Re-creates each captured entity at its original offset from the current position.
     /// </summary>
-    void SummonEntitites() {
+    void SummonEntities() {
         foreach (Entity entity in allHits) {
             // In eater mode, stops at the first captured entity not yet refilled, so later ones
             // are skipped too.
@@ -227,7 +227,7 @@ public class HoldableEntity : Actor {
         canSummon = true;
         RemoveTag(Tags.Persistent);
         if (!breakOnWalls)
-            SummonEntitites();
+            SummonEntities();
         // A purely horizontal throw gets a small upward component, e.g. force (1, 0) gives speed
         // (200, -80).
         if (force.X != 0.0 && force.Y == 0.0) {
@@ -359,12 +359,12 @@ public class HoldableEntity : Actor {
     void OnCollideH(CollisionData data) {
         speed.X *= -0.4f;
         if (breakOnWalls && canSummon)
-            SummonEntitites();
+            SummonEntities();
         canSummon = false;
     }
 
     void OnCollideV(CollisionData data) {
-        if (breakOnWalls && canSummon) SummonEntitites();
+        if (breakOnWalls && canSummon) SummonEntities();
 
         if (speed.Y > 0.0) {
             onGround = true;
