@@ -49,8 +49,8 @@ public class LaunchRefill : Entity {
     Axis axis;
     Sprite sprite;
     float randomAnimDelay;
-    bool woobling;
-    float wooble_strenght;
+    bool wobbling;
+    float wobbleStrength;
     BloomPoint bloom;
     bool OneUse;
     bool collected = false;
@@ -103,13 +103,13 @@ public class LaunchRefill : Entity {
             sprite.Y = (float)Math.Sin(t * 4 + randomAnimDelay);
         }
 
-        if (woobling) {
-            sprite.Scale.X = 1 + (float)Math.Sin(t * 20) * wooble_strenght;
-            sprite.Scale.Y = 1 + (float)Math.Cos(t * 20) * wooble_strenght;
+        if (wobbling) {
+            sprite.Scale.X = 1 + (float)Math.Sin(t * 20) * wobbleStrength;
+            sprite.Scale.Y = 1 + (float)Math.Cos(t * 20) * wobbleStrength;
             // Wobble fades by 0.3 per second, so the starting 0.2 reaches zero in about 0.67
             // seconds.
-            wooble_strenght -= Engine.DeltaTime * .3f;
-            if (wooble_strenght < 0) wooble_strenght = 0;
+            wobbleStrength -= Engine.DeltaTime * .3f;
+            if (wobbleStrength < 0) wobbleStrength = 0;
         } else sprite.Scale = Vector2.One;
     }
 
@@ -131,11 +131,11 @@ public class LaunchRefill : Entity {
         sprite.Play(axis.ToString());
         collected = false;
         Collidable = true;
-        woobling = true;
-        wooble_strenght = .2f;
+        wobbling = true;
+        wobbleStrength = .2f;
         SceneAs<Level>().ParticlesFG.Emit(P_Regen, 16, Position, Vector2.One * 3);
 
         yield return 1f;
-        woobling = false;
+        wobbling = false;
     }
 }
